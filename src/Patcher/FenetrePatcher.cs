@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -22,11 +23,11 @@ namespace Patcher
         // ------------------------------------------------------------------
         // Constantes
         // ------------------------------------------------------------------
-        private const string Serveur = "http://203.0.113.10";
-        private const string AdresseManifeste = Serveur + "/patch/manifeste.php";
-        private const string AdresseRapport = Serveur + "/patch/rapport.php";
-        private const string AdresseFichiers = Serveur + "/patch/fichiers/";
-        private const string AdresseSite = Serveur + "/";
+        private static readonly string Serveur = ConfigurationManager.AppSettings["Serveur"] ?? "http://203.0.113.10";
+        private static readonly string AdresseManifeste = Serveur + "/patch/manifeste.php";
+        private static readonly string AdresseRapport = Serveur + "/patch/rapport.php";
+        private static readonly string AdresseFichiers = Serveur + "/patch/fichiers/";
+        private static readonly string AdresseSite = Serveur + "/";
         private const string ExeJeu = "PGM.exe";
         private const string ExeConfig = "config.exe";
 
