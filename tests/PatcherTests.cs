@@ -221,10 +221,11 @@ namespace Tests
             {
                 File.WriteAllBytes(p.Servi + "Patcher.exe", File.ReadAllBytes(Partie.Bin + "Patcher.exe").Concat(new byte[16]).ToArray());
                 p.Servir();
-                Pilote f = p.Ouvrir();
-                Partie.Attendre(() => f.Ferme);
-                Identique(p, "Patcher.exe");
+                // Dans son propre processus : l'ancien patcher se ferme pendant que son fil finit.
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "\"" + p.Jeu + "Patcher.exe\"")
+                    { UseShellExecute = false, WorkingDirectory = p.Jeu });
                 Partie.Attendre(() => File.Exists(p.Jeu + "PGM.exe") && !File.Exists(p.Jeu + "Patcher.exe.old"));
+                Identique(p, "Patcher.exe");
             }
         }
 
@@ -330,6 +331,33 @@ namespace Tests
                 f.Cliquer("boutonQuitter");
                 Partie.Attendre(() => f.Ferme);
             }
+        }
+
+        private static object Regle(string nom, params object[] args)
+        {
+            return Type.GetType("Patcher.FenetrePatcher, Patcher").GetMethod(nom, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
+        }
+
+        [Fact]
+        public void ReglesDExclusion()
+        {
+            List<string> motifs = new List<string> { "userdata/", "*.log", "data/?.tmp", "cache/*.bin" };
+            foreach (string exclu in new[] { "UserData/lang.cfg", "logs/Jeu.log", "data/a.tmp", "cache/x.bin" })
+            {
+                Assert.True((bool) Regle("EstExclu", exclu, motifs), exclu);
+            }
+            foreach (string garde in new[] { "Data/UserData/x", "userdata.txt", "data/ab.tmp", "cache/sous/x.bin", "x.bin", "log" })
+            {
+                Assert.False((bool) Regle("EstExclu", garde, motifs), garde);
+            }
+        }
+
+        [Fact]
+        public void TailleLisible()
+        {
+            Assert.Equal("1023 Ko", Regle("Taille", 1048575L));
+            Assert.Equal(1.5.ToString("0.0") + " Mo", Regle("Taille", 1572864L));
+            Assert.Equal(3.ToString("0.00") + " Go", Regle("Taille", 3221225472L));
         }
     }
 }
