@@ -267,9 +267,8 @@ namespace Tests
                 Assert.Equal("×2", f.Texte("boutonFenetres"));
                 f.Cliquer("boutonJouer");
                 Partie.Attendre(() => f.Ferme, 60);
-                string[] lances = File.ReadAllLines(p.Jeu + "lance.log");
-                Assert.Equal(2, lances.Length);
-                Assert.All(lances, l => Assert.Equal("PGM.exe " + p.Jeu.TrimEnd('/'), l));
+                Partie.Attendre(() => File.ReadAllLines(p.Jeu + "lance.log").Length == 2);
+                Assert.All(File.ReadAllLines(p.Jeu + "lance.log"), l => Assert.Equal("PGM.exe " + p.Jeu.TrimEnd('/'), l));
             }
         }
 
