@@ -320,9 +320,13 @@ namespace Tests
                     Pilote.Appeler(fen, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 40, 25, 0));
                     return new System.Drawing.Size(fen.Location.X - avant.X, fen.Location.Y - avant.Y);
                 }));
-                f.Cliquer("boutonReduire");
-                // Sans gestionnaire de fenêtres, mono ne rend l'état demandé que dans son champ.
-                Assert.Equal(FormWindowState.Minimized, f.Faire(fen => typeof(Form).GetField("window_state", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fen)));
+                // Sans gestionnaire de fenêtres, mono ne garde l'état demandé que dans son champ,
+                // lu dans le même passage que le clic.
+                Assert.Equal(FormWindowState.Minimized, f.Faire(fen =>
+                {
+                    Pilote.Appeler(Pilote.Champ<Control>(fen, "boutonReduire"), "OnClick", EventArgs.Empty);
+                    return typeof(Form).GetField("window_state", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fen);
+                }));
                 f.Cliquer("boutonFermer");
                 Partie.Attendre(() => f.Ferme);
                 f = p.Ouvrir();
