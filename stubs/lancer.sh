@@ -2,7 +2,7 @@
 # Démarre le patcher contre les stand-ins de stubs/ : construit tout, remplit un dossier servi
 # (le jeu et l'outil de réglages stand-in, un fichier de données, un fichier de configuration),
 # prépare un dossier de jeu vide, lance le serveur stand-in, puis le patcher ; arrête le serveur
-# quand le patcher se ferme. Usage : bash stubs/lancer.sh [DOSSIER_DE_TRAVAIL]
+# quand le dernier patcher du dossier de jeu se ferme. Usage : bash stubs/lancer.sh [DOSSIER_DE_TRAVAIL]
 set -e
 racine=$(cd "$(dirname "$0")/.." && pwd)
 bin=bin/Debug/net48
@@ -34,3 +34,5 @@ sleep 1
 echo "Dossier de jeu : $jeu"
 cd "$jeu"
 MONO_IOMAP=all mono Patcher.exe
+# Le patcher qui s'est mis à jour se relance (mono DOSSIER/Patcher.exe) : attendre qu'il se ferme aussi.
+while pgrep -f "$jeu/Patcher.exe" > /dev/null; do sleep 1; done
