@@ -75,6 +75,12 @@ namespace InterfaceDA
             base.OnClick(e);
         }
 
+        protected override void OnDoubleClick(EventArgs e)
+        {
+            // The second of two quick clicks arrives as a double-click: it flips the box like a click.
+            OnClick(e);
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
