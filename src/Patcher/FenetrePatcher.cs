@@ -23,7 +23,8 @@ namespace Patcher
         // ------------------------------------------------------------------
         // Constantes
         // ------------------------------------------------------------------
-        private static readonly string Serveur = ConfigurationManager.AppSettings["Serveur"] ?? "http://203.0.113.10";
+        // En HTTPS : le manifeste n'est pas signé, et ses empreintes décident de ce qui est installé.
+        private static readonly string Serveur = ConfigurationManager.AppSettings["Serveur"] ?? "https://203.0.113.10";
         private static readonly string AdresseManifeste = Serveur + "/patch/manifeste.php";
         private static readonly string AdresseRapport = Serveur + "/patch/rapport.php";
         private static readonly string AdresseFichiers = Serveur + "/patch/fichiers/";
