@@ -171,7 +171,7 @@ namespace InterfaceDA
             // and shows only through the light border and pointer.
             using (LinearGradientBrush fond = new LinearGradientBrush(r,
                 etat == 1 ? Style.Argent(34, 27, 18) : Style.Argent(22, 17, 11),
-                Style.Argent(10, 8, 6), 90f))
+                Style.FondBas, 90f))
             {
                 g.FillRectangle(fond, r);
             }
@@ -243,9 +243,7 @@ namespace InterfaceDA
             Style.Losange(g, 12, Height / 2f, 5, doreBord);
             Style.Losange(g, Width - 13, Height / 2f, 5, doreBord);
 
-            // The enabled colour is computed from the same values as Style.OrClair, so the two
-            // colours are identical.
-            Texte(g, Enabled ? Style.Argent(236, 205, 140) : Style.Argent(120, 110, 90));
+            Texte(g, Enabled ? Style.OrClair : Style.Argent(120, 110, 90));
         }
 
         private void DessinerSombre(Graphics g)
