@@ -140,9 +140,9 @@ namespace InterfaceDA
             int largeurRemplie = (int)((rail.Width - 2) * fraction);
             if (largeurRemplie > 0)
             {
-                using (LinearGradientBrush dege = new LinearGradientBrush(rail, Style.OrClair, Style.OrSombre, 90f))
+                using (LinearGradientBrush degrade = new LinearGradientBrush(rail, Style.OrClair, Style.OrSombre, 90f))
                 {
-                    g.FillRectangle(dege, rail.X + 1, rail.Y + 1, largeurRemplie, rail.Height - 2);
+                    g.FillRectangle(degrade, rail.X + 1, rail.Y + 1, largeurRemplie, rail.Height - 2);
                 }
             }
 

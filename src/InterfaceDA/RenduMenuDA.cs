@@ -17,9 +17,9 @@ namespace InterfaceDA
     {
         protected override void OnRenderToolStripBackground(ToolStripRenderEventArgs e)
         {
-            using (SolidBrush p = new SolidBrush(Style.Argent(18, 14, 10)))
+            using (SolidBrush b = new SolidBrush(Style.Argent(18, 14, 10)))
             {
-                e.Graphics.FillRectangle(p, e.AffectedBounds);
+                e.Graphics.FillRectangle(b, e.AffectedBounds);
             }
         }
 

@@ -364,10 +364,10 @@ namespace Patcher
 
         private static WebClient Client()
         {
-            WebClient g = new WebClient();
-            g.Headers[HttpRequestHeader.UserAgent] = "PGM-Patcher/1";
-            g.Encoding = Encoding.UTF8;
-            return g;
+            WebClient w = new WebClient();
+            w.Headers[HttpRequestHeader.UserAgent] = "PGM-Patcher/1";
+            w.Encoding = Encoding.UTF8;
+            return w;
         }
 
         private bool MiseAJour(bool complete)
@@ -584,12 +584,12 @@ namespace Patcher
             {
                 byte[] data = new byte[1 << 20];
                 long lu = 0;
-                int n, moitie = 0;
+                int n, compteur = 0;
                 while ((n = flux.Read(data, 0, data.Length)) > 0)
                 {
                     sha.TransformBlock(data, 0, n, null, 0);
                     lu += n;
-                    if (avance != null && ++moitie % 16 == 0) { avance(lu); }
+                    if (avance != null && ++compteur % 16 == 0) { avance(lu); }
                 }
                 sha.TransformFinalBlock(data, 0, 0);
                 StringBuilder sb = new StringBuilder(64);
@@ -848,16 +848,16 @@ namespace Patcher
                 TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
 
             // Barre d'avancement.
-            Rectangle troug = new Rectangle(34, 524, 480, 10);
+            Rectangle rail = new Rectangle(34, 524, 480, 10);
             using (SolidBrush sb = new SolidBrush(Color.FromArgb(6, 5, 4)))
-                g.FillRectangle(sb, troug);
-            int w = (int) ((troug.Width - 2) * Math.Max(0f, Math.Min(1f, progression)));
+                g.FillRectangle(sb, rail);
+            int w = (int) ((rail.Width - 2) * Math.Max(0f, Math.Min(1f, progression)));
             if (w > 0)
             {
-                using (LinearGradientBrush lb = new LinearGradientBrush(troug, Style.OrClair, Style.OrSombre, 90f))
-                    g.FillRectangle(lb, troug.X + 1, troug.Y + 1, w, troug.Height - 2);
+                using (LinearGradientBrush lb = new LinearGradientBrush(rail, Style.OrClair, Style.OrSombre, 90f))
+                    g.FillRectangle(lb, rail.X + 1, rail.Y + 1, w, rail.Height - 2);
             }
-            using (Pen p = new Pen(Style.Bronze, 1f)) { g.DrawRectangle(p, troug); }
+            using (Pen p = new Pen(Style.Bronze, 1f)) { g.DrawRectangle(p, rail); }
         }
     }
 }
