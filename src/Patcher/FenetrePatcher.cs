@@ -147,7 +147,7 @@ namespace Patcher
             Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream("fond.jpg");
             if (s != null) { banniere = Image.FromStream(s); }
 
-            Preparer(boutonJouer = new BoutonDA(), GenreBouton.Dore, Hauteur, 432, 172, 58);
+            Preparer(boutonJouer = new BoutonDA(), GenreBouton.Dore, 560, 432, 172, 58);
             boutonJouer.Font = new Font("Georgia", 16f, FontStyle.Bold);
             boutonJouer.Click += (s2, e) => Jouer();
             Preparer(boutonFenetres = new BoutonDA(), GenreBouton.Liste, 734, 432, 36, 58);
@@ -166,7 +166,7 @@ namespace Patcher
                 menuFenetres.Items.Add(item);
             }
 
-            Preparer(boutonConfig = new BoutonDA(), GenreBouton.Sombre, Hauteur, 500, 130, 32);
+            Preparer(boutonConfig = new BoutonDA(), GenreBouton.Sombre, 560, 500, 130, 32);
             boutonConfig.Click += (s2, e) => Lancer(ExeConfig);
             Preparer(boutonQuitter = new BoutonDA(), GenreBouton.Sombre, 696, 500, 74, 32);
             boutonQuitter.Click += (s2, e) => Close();
@@ -615,7 +615,7 @@ namespace Patcher
             {
                 HttpWebRequest r = (HttpWebRequest) WebRequest.Create(url);
                 r.UserAgent = "PGM-Patcher/1";
-                r.Timeout = AttenteFenetreMax;
+                r.Timeout = 30000;
                 r.ReadWriteTimeout = 60000;
                 using (HttpWebResponse rep = (HttpWebResponse) r.GetResponse())
                 using (Stream flux = rep.GetResponseStream())
