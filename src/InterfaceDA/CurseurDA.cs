@@ -77,7 +77,7 @@ namespace InterfaceDA
             // Example: Width 118 gives a 100-pixel track, and x 59 gives a fraction of 0.5, so the
             // default range yields 5. Points outside the track clamp to 0 or 1. Math.Round sends
             // halves to even, so 2.5 becomes 2.
-            float fraction = (float)(x - Marge) / (float)Math.Max(1, Width - 2 * Marge);
+            float fraction = (float)(x - Marge) / Math.Max(1, Width - 2 * Marge);
             Valeur = minimum + (int)Math.Round(Math.Max(0f, Math.Min(1f, fraction)) * (maximum - minimum));
         }
 
@@ -135,7 +135,7 @@ namespace InterfaceDA
                 g.FillRectangle(b, rail);
             }
 
-            float fraction = (float)(valeur - minimum) / (float)(maximum - minimum);
+            float fraction = (float)(valeur - minimum) / (maximum - minimum);
             // The fill sits one pixel inside the border, hence rail.Width - 2.
             int largeurRemplie = (int)((rail.Width - 2) * fraction);
             if (largeurRemplie > 0)
